@@ -54,6 +54,10 @@ namespace KSoTrapeBD
             {
                 InicializaServer();
 
+                // Sólo un canal ya en falla no envió la llamada; si no, el servidor pudo aplicarla y no se repite
+                if (!(ex is CommunicationObjectFaultedException))
+                    throw new COMException(ex.GetType().FullName + ex.Message);
+
                 aoRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 if (aoRet == null)
@@ -255,6 +259,8 @@ namespace KSoTrapeBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
+                if (!(ex is CommunicationObjectFaultedException))
+                    throw new COMException(ex.GetType().FullName + ex.Message);
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.TimeoutException ex)
@@ -527,6 +533,8 @@ namespace KSoTrapeBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
+                if (!(ex is CommunicationObjectFaultedException))
+                    throw new COMException(ex.GetType().FullName + ex.Message);
 
                 object[] loDataIN = (object[])pDataIN;
                 Object[] lDataOUT;

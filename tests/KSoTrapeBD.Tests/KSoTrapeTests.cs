@@ -99,6 +99,24 @@ namespace KSoTrapeBD.Tests
             g_servidor.Iniciar();
 
             Assert.Equal(1, g_ksotrape.GenerarRMT(new object[] { "rmt" }));
+
+            // Lo que cambia datos no se repite, pues el servidor pudo aplicarlo: falla y la sesión queda iniciada
+            object loOwnerData = null;
+            object loParams = new object[] { "p1" };
+            int liErrores;
+            Action[] laCambios =
+            {
+                () => g_ksotrape.AS_ApplyUpdates("dspEmple", new byte[] { 1 }, -1, out liErrores, ref loOwnerData),
+                () => g_ksotrape.AS_Execute("dspEmple", "UPDATE", ref loParams, ref loOwnerData),
+                () => g_ksotrape.EjecutarSQL(new object[] { "UPDATE" }, out loDatos, out lStError)
+            };
+            foreach (Action loCambio in laCambios)
+            {
+                g_servidor.Detener();
+                g_servidor.Iniciar();
+                Assert.Throws<COMException>(loCambio);
+                loCambio();
+            }
         }
     }
 }
