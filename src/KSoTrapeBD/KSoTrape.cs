@@ -17,7 +17,7 @@ namespace KSoTrapeBD
         private String Message = "Su Sesión ha expirado, por favor ingrese nuevamente";
         private Object g_data_in, g_data_out;
         private String g_Txterror;
-        private String g_valueA, g_valueB;
+        private String g_Servidor, g_Puerto;
 
         // INICIALIZACION DEFAULT
         public KSoTrape()
@@ -26,7 +26,7 @@ namespace KSoTrapeBD
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) != 0)
                 throw new COMException(g_Txterror);
         }
@@ -561,12 +561,12 @@ namespace KSoTrapeBD
 
         #region IKSoTrape Members
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pStServidor;
+            g_Puerto = pStPuerto;
 
-            com = new ServiceWrapper<IKSoTrapeWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKSoTrapeWCF>(pStServidor, pStPuerto).Channel;
         }
 
         #endregion
