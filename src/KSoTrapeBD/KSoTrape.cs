@@ -31,6 +31,13 @@ namespace KSoTrapeBD
                 throw new COMException(g_Txterror);
         }
 
+        // Sólo un canal ya en falla no envió la llamada; si no, el servidor pudo aplicarla y no se repite
+        private static void VerificaReenvio(CommunicationException ex)
+        {
+            if (!(ex is CommunicationObjectFaultedException))
+                throw new COMException(ex.GetType().FullName + ex.Message);
+        }
+
         #region IAppServer Members
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
@@ -54,9 +61,7 @@ namespace KSoTrapeBD
             {
                 InicializaServer();
 
-                // Sólo un canal ya en falla no envió la llamada; si no, el servidor pudo aplicarla y no se repite
-                if (!(ex is CommunicationObjectFaultedException))
-                    throw new COMException(ex.GetType().FullName + ex.Message);
+                VerificaReenvio(ex);
 
                 aoRet = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
@@ -259,8 +264,7 @@ namespace KSoTrapeBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                if (!(ex is CommunicationObjectFaultedException))
-                    throw new COMException(ex.GetType().FullName + ex.Message);
+                VerificaReenvio(ex);
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.TimeoutException ex)
@@ -533,8 +537,7 @@ namespace KSoTrapeBD
             catch (System.ServiceModel.CommunicationException ex)
             {
                 InicializaServer();
-                if (!(ex is CommunicationObjectFaultedException))
-                    throw new COMException(ex.GetType().FullName + ex.Message);
+                VerificaReenvio(ex);
 
                 object[] loDataIN = (object[])pDataIN;
                 Object[] lDataOUT;
